@@ -48,6 +48,16 @@ namespace NeGasni
 
         private static Sprite solidSprite, circleSprite, panelSprite, metalSprite;
 
+        /// <summary>
+        /// The game needs no scene asset: every scene that loads, the first one and each reload
+        /// from the result screen, gets a fresh controller.
+        /// </summary>
+        [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+        private static void StartInEveryScene()
+        {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => new GameObject("Game", typeof(GameController));
+        }
+
         private void Awake()
         {
             Application.targetFrameRate = 60;
