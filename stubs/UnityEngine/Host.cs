@@ -89,8 +89,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame at the target frame rate: Update on every live, enabled behaviour, oldest
-        /// first. Keys pressed for this frame are released from GetKeyDown after it.
+        /// One frame at the target frame rate: Update on every live behaviour, oldest first. Keys
+        /// pressed for this frame leave GetKeyDown after it.
         /// </summary>
         public static void Frame()
         {
@@ -98,7 +98,7 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             foreach (MonoBehaviour behaviour in Behaviours.ToArray())
             {
-                if (!behaviour.enabled || !behaviour.gameObject.Live) continue;
+                if (!behaviour.gameObject.Live) continue;
                 behaviour.Wake();
                 behaviour.Call("Update");
             }

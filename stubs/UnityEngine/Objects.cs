@@ -71,7 +71,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
-        public bool enabled = true;
         private bool awake;
 
         internal void Wake()
@@ -242,7 +241,7 @@ namespace UnityEngine
     public static class Screen
     {
         public static bool fullScreen { get; set; }
-        public static int width => 1600;
+        internal static int width => 1600;
         public static int height => 900;
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the UI components, events and event system that the game and its
 // player call. It draws nothing; it holds what each element shows and lets clicks reach the
 // buttons and sliders. It is not Unity's code.
+using System;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
@@ -167,7 +168,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void SetValueWithoutNotify(float input) => current = Mathf.Clamp(input, minValue, maxValue);
+        public void SetValueWithoutNotify(float input) => current = Math.Max(minValue, Math.Min(maxValue, input));
 
         /// <summary>
         /// minValue at the left edge of the slider's rectangle, maxValue at the right.

@@ -16,9 +16,8 @@ namespace UnityEngine
         public static float Min(float a, float b) => Math.Min(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Clamp(float value, float min, float max) => Math.Max(min, Math.Min(max, value));
         public static int Clamp(int value, int min, int max) => Math.Max(min, Math.Min(max, value));
-        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+        public static float Clamp01(float value) => Math.Max(0f, Math.Min(1f, value));
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
