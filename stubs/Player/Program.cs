@@ -32,23 +32,23 @@ namespace Player
             switch (words.Length > 0 ? words[0] : "")
             {
                 case "wait" when words.Length == 2 && Frames(words[1], out int frames):
-                    Run(frames);
+                    Advance(frames);
                     return true;
                 case "press" when words.Length == 2 && Key(words[1], out KeyCode pressed):
                     Host.KeyDown(pressed);
-                    Run(1);
+                    Advance(1);
                     Host.KeyUp(pressed);
                     return true;
                 case "hold" when words.Length == 3 && Key(words[1], out KeyCode held) && Frames(words[2], out int heldFrames):
                     Host.KeyDown(held);
-                    Run(heldFrames);
+                    Advance(heldFrames);
                     Host.KeyUp(held);
                     return true;
                 case "click" when words.Length == 3 && Number(words[1], out float x) && Number(words[2], out float y):
                     // From the canvas's top-left, as show prints it; the engine counts from the
                     // bottom-left.
                     Host.ClickAt(new Vector2(x, Screen.height - y));
-                    Run(1);
+                    Advance(1);
                     return true;
                 case "show" when words.Length == 1:
                     Show(output);
@@ -58,7 +58,7 @@ namespace Player
             }
         }
 
-        private static void Run(int frames)
+        private static void Advance(int frames)
         {
             for (int i = 0; i < frames && !Host.Quitting; i++) Host.Frame();
         }
