@@ -43,8 +43,9 @@ namespace UnityEngine
             int x0 = FloorToInt(x), y0 = FloorToInt(y);
             float fx = x - x0, fy = y - y0;
             float u = fx * fx * fx * (fx * (fx * 6f - 15f) + 10f), v = fy * fy * fy * (fy * (fy * 6f - 15f) + 10f);
-            float bottom = Slope(x0, y0, fx, fy) + (Slope(x0 + 1, y0, fx - 1f, fy) - Slope(x0, y0, fx, fy)) * u;
-            float top = Slope(x0, y0 + 1, fx, fy - 1f) + (Slope(x0 + 1, y0 + 1, fx - 1f, fy - 1f) - Slope(x0, y0 + 1, fx, fy - 1f)) * u;
+            float bottomLeft = Slope(x0, y0, fx, fy), topLeft = Slope(x0, y0 + 1, fx, fy - 1f);
+            float bottom = bottomLeft + (Slope(x0 + 1, y0, fx - 1f, fy) - bottomLeft) * u;
+            float top = topLeft + (Slope(x0 + 1, y0 + 1, fx - 1f, fy - 1f) - topLeft) * u;
             return Clamp01(.5f + (bottom + (top - bottom) * v) * .7071f);
         }
 
