@@ -39,6 +39,8 @@ namespace NeGasni
             // After the game ends, the hum fades out at one volume unit per second and no new
             // effects start.
             if (ended) { hum.volume = Mathf.MoveTowards(hum.volume, 0f, dt); return; }
+            // Ignition stops the hum on a win, so the next game starts it again.
+            if (!hum.isPlaying) hum.Play();
             hum.volume = Mathf.Lerp(hum.volume, launching ? .025f : .16f, dt * 2f);
             alarmTimer -= dt;
             geigerTimer -= dt;

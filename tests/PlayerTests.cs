@@ -23,7 +23,7 @@ namespace NeGasni.Tests
         // starts 1.23 s into the run: life support at 2 until the coolant leak, cooling at 4
         // through it, and life support at 3.5 through the decompression.
         private const string Survive = Mission + ";press A;wait 45;press Q;press W;press W;press W;wait 18;press S;press S;press S;wait 42;press Q;press Q;wait 18;press A;press A";
-        private static readonly Lazy<string> Launched = new Lazy<string>(() => Play(Survive + ";wait 101.5;press Space;show;wait 3.4;show;press Space;wait 3;show;wait 5.1;show"));
+        private static readonly Lazy<string> Launched = new Lazy<string>(() => Play(Survive + ";wait 101.5;press Space;show;wait 3.4;show;press Space;wait 3;show;wait 5.1;show;press R;hold Space 1.3;wait 1;show"));
 
         private static string Play(string commands)
         {
@@ -266,6 +266,8 @@ namespace NeGasni.Tests
             Assert.Contains("playing Ship hum at 0.025", screens[3]);
             Assert.Matches(@"stop \S+ Ship hum\nsound \S+ Ignition 4\.000 s at 0\.800", screens[3]);
             Assert.DoesNotContain("playing", screens[4]);
+            // The game that R starts after the win hums again.
+            Assert.Contains("playing Ship hum", screens[5]);
             Assert.Contains("playing Ship hum at 0.000", Shows(Overheat + ";show")[1]);
         }
 
