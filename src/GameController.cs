@@ -625,9 +625,7 @@ namespace NeGasni
         /// </summary>
         private void UpdateInterface()
         {
-            // The 240 s limit and the 650 charge target are literals repeated across labels and
-            // fills here; change them together.
-            float remaining = Mathf.Max(0f, 240f - sim.Elapsed);
+            float remaining = Mathf.Max(0f, GameSimulation.Duration - sim.Elapsed);
             // Example: 240 minus 164.6 elapsed leaves 75.4 s, shown as "01:15". The log timestamps
             // use the same mm:ss form on Elapsed. The timer turns red below 30 s.
             timerText.text = string.Format("{0:00}:{1:00}", Mathf.FloorToInt(remaining / 60f), Mathf.FloorToInt(remaining % 60f));
@@ -635,7 +633,7 @@ namespace NeGasni
             topSunText.text = sim.Sunlight < 0.2f ? "КРИТИЧНО" : sim.Sunlight < 0.55f ? "СЛАБО" : "УГАСАНИЕ";
             topSunFill.fillAmount = sim.Sunlight;
             topChargeText.text = $"{Mathf.FloorToInt(sim.Charge)} / 650";
-            topChargeFill.fillAmount = sim.Charge / 650f;
+            topChargeFill.fillAmount = sim.Charge / GameSimulation.TargetCharge;
             topPowerText.text = $"ГЕНЕРАТОР  /  {sim.AvailablePower:0.0} ЕД/С";
 
             lifeValue.text = sim.Oxygen <= 20f ? "ОПАСНО" : sim.Oxygen < 40f ? "СНИЖЕНИЕ" : "СТАБИЛЬНО";
@@ -665,7 +663,7 @@ namespace NeGasni
 
             chargeValue.text = sim.ChargeRate.ToString("0.0") + " ед/с";
             chargeCaption.text = sim.Temperature >= 85f ? "ЭФФЕКТИВНОСТЬ СНИЖЕНА" : "ОСТАТОК МОЩНОСТИ";
-            chargeFill.fillAmount = sim.Charge / 650f;
+            chargeFill.fillAmount = sim.Charge / GameSimulation.TargetCharge;
             reactorValue.text = coolValue.text;
             reactorValue.color = coolValue.color;
             reactorFill.fillAmount = sim.Temperature / 100f;
@@ -691,9 +689,9 @@ namespace NeGasni
             // charge reaching 650. The hint tells apart ready, full charge with launch not
             // allowed, and still charging.
             launchButton.interactable = sim.State == MissionState.Playing && sim.CanLaunch;
-            launchText.text = sim.Charge >= 650f ? "ЗАПУСК  [SPACE]" : "ЗАПУСК ЗАБЛОКИРОВАН";
-            launchHint.text = sim.CanLaunch ? "УСТРОЙСТВО ГОТОВО" : (sim.Charge >= 650f ? "ВРЕМЯ ЗАПУСКА УПУЩЕНО" : "НАКОПЛЕНИЕ ЗАРЯДА");
-            launchHint.color = sim.CanLaunch ? green : (sim.Charge >= 650f ? red : muted);
+            launchText.text = sim.Charge >= GameSimulation.TargetCharge ? "ЗАПУСК  [SPACE]" : "ЗАПУСК ЗАБЛОКИРОВАН";
+            launchHint.text = sim.CanLaunch ? "УСТРОЙСТВО ГОТОВО" : (sim.Charge >= GameSimulation.TargetCharge ? "ВРЕМЯ ЗАПУСКА УПУЩЕНО" : "НАКОПЛЕНИЕ ЗАРЯДА");
+            launchHint.color = sim.CanLaunch ? green : (sim.Charge >= GameSimulation.TargetCharge ? red : muted);
 
             // On a win the core goes fully white and the glow and halo jump to fixed bright
             // values. Otherwise all three scale with Sunlight, so the core darkens toward 251B1B

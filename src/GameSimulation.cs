@@ -32,15 +32,15 @@ namespace NeGasni
         public float CoolingActual { get; private set; } = 2.5f;
         public float ChargeRate { get; private set; } = 5f;
         public float Sunlight => Clamp01(1f - Elapsed / Duration);
-        public float LaunchRemaining { get; private set; } = 8f;
+        public float LaunchRemaining { get; private set; } = LaunchDuration;
         public IncidentKind ActiveIncident { get; private set; }
         public float IncidentRemaining { get; private set; }
         public int IncidentsSurvived { get; private set; }
         /// <summary>
-        /// 232 is Duration minus LaunchDuration (240 - 8), so a launch started by then can finish
-        /// before the sun goes out.
+        /// A launch started by Duration minus LaunchDuration (232 s) can finish before the sun
+        /// goes out.
         /// </summary>
-        public bool CanLaunch => Charge >= TargetCharge && Elapsed <= 232f && (State == MissionState.Playing || State == MissionState.Launching);
+        public bool CanLaunch => Charge >= TargetCharge && Elapsed <= Duration - LaunchDuration && (State == MissionState.Playing || State == MissionState.Launching);
         public string FailureReason { get; private set; } = "";
         public string LastMessage { get; private set; } = "СИСТЕМЫ В НОРМЕ. ИЗБЫТОК ЭНЕРГИИ НАПРАВЛЕН В ЗАРЯД.";
         /// <summary>
@@ -69,7 +69,7 @@ namespace NeGasni
         public void AdjustCooling(float delta) => SetCooling(CoolingSetting + delta);
         public bool StartLaunch()
         {
-            if (State != MissionState.Playing || Charge < TargetCharge || Elapsed > 232f) return false;
+            if (State != MissionState.Playing || Charge < TargetCharge || Elapsed > Duration - LaunchDuration) return false;
             State = MissionState.Launching;
             LaunchRemaining = LaunchDuration;
             LastMessage = "ПОСЛЕДНИЙ ИМПУЛЬС. НЕ ГАСНИ.";
