@@ -180,23 +180,21 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat }
     public enum SpriteMeshType { FullRect }
 
+    /// <summary>
+    /// The stand-in draws nothing, so textures and sprites keep none of what they are made from.
+    /// </summary>
     public sealed class Texture2D : Object
     {
-        internal readonly int width, height;
-        internal Color[] pixels;
         public TextureWrapMode wrapMode;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
         }
 
-        public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
+        public void SetPixels(Color[] colors)
+        {
+        }
 
-        /// <summary>
-        /// Unity uploads the pixels to the graphics card here; the stand-in draws nothing.
-        /// </summary>
         public void Apply()
         {
         }
@@ -204,15 +202,10 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        internal Texture2D texture;
-        internal Rect rect;
-        internal Vector4 border;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            new Sprite { texture = texture, rect = rect, border = border };
+            new Sprite();
     }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
